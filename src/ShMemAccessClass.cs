@@ -93,5 +93,19 @@ namespace vnaACCLShmem
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(21)]
         public extern virtual void IsTPrintEnabled(ref bool v);
+
+        /// <summary>
+        /// The events of _IShMemAccessEvents_Event, served by the provider its ComEventInterface
+        /// names.
+        /// </summary>
+        public extern virtual event _IShMemAccessEvents_OnEventEventHandler OnEvent;
+
+        public extern virtual event _IShMemAccessEvents_OnErrorEventHandler OnError;
+
+        public extern virtual event _IShMemAccessEvents_OnStateChangeEventHandler OnStateChange;
+
+        public extern virtual event _IShMemAccessEvents_OnTextMessageEventHandler OnTextMessage;
+
+        public extern virtual event _IShMemAccessEvents_OnBinaryMessageEventHandler OnBinaryMessage;
     }
 }
