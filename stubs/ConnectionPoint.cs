@@ -92,28 +92,28 @@ namespace ShMemStub
 
         private static int AddRef(IntPtr self)
         {
-            lock (s_CountLock)
-            {
-                int count = (int)Marshal.ReadIntPtr(self, 2 * IntPtr.Size) + 1;
-                Marshal.WriteIntPtr(self, 2 * IntPtr.Size, (IntPtr)count);
-                return count;
-            }
+            return Count(self, 1);
         }
 
         private static int Release(IntPtr self)
         {
-            int count;
-            lock (s_CountLock)
-            {
-                count = (int)Marshal.ReadIntPtr(self, 2 * IntPtr.Size) - 1;
-                Marshal.WriteIntPtr(self, 2 * IntPtr.Size, (IntPtr)count);
-            }
+            int count = Count(self, -1);
             if (count == 0)
             {
                 GCHandle.FromIntPtr(Marshal.ReadIntPtr(self, IntPtr.Size)).Free();
                 Marshal.FreeHGlobal(self);
             }
             return count;
+        }
+
+        private static int Count(IntPtr self, int change)
+        {
+            lock (s_CountLock)
+            {
+                int count = (int)Marshal.ReadIntPtr(self, 2 * IntPtr.Size) + change;
+                Marshal.WriteIntPtr(self, 2 * IntPtr.Size, (IntPtr)count);
+                return count;
+            }
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using ShMemStub;
-using vnaACCLShmem;
 using Xunit;
 
 namespace vnaACCLShmem.Tests
