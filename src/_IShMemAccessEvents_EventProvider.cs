@@ -26,36 +26,15 @@ namespace vnaACCLShmem
         private IConnectionPoint m_ConnectionPoint;
 
         /// <summary>
-        /// Looks up the connection point for the event interface by IID and starts an empty sink
-        /// list. The byte array is the same GUID declared on _IShMemAccessEvents in little-endian
-        /// field order, so both must change together.
+        /// Looks up the connection point for the event interface by the IID declared on
+        /// _IShMemAccessEvents and starts an empty sink list.
         /// </summary>
         private void Init()
         {
-            IConnectionPoint connectionPoint = null;
-            Guid iid = new Guid(new byte[]
-            {
-                49,
-                72,
-                252,
-                233,
-                218,
-                248,
-                24,
-                71,
-                182,
-                215,
-                228,
-                243,
-                242,
-                237,
-                241,
-                71
-            });
+            Guid iid = typeof(_IShMemAccessEvents).GUID;
             // Throws if the container has no such connection point, leaving m_ConnectionPoint null
             // so the next add retries.
-            this.m_ConnectionPointContainer.FindConnectionPoint(ref iid, out connectionPoint);
-            this.m_ConnectionPoint = (IConnectionPoint)connectionPoint;
+            this.m_ConnectionPointContainer.FindConnectionPoint(ref iid, out this.m_ConnectionPoint);
             this.m_aEventSinkHelpers = new ArrayList();
         }
 
@@ -74,14 +53,12 @@ namespace vnaACCLShmem
                 {
                     this.Init();
                 }
-                _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = new _IShMemAccessEvents_SinkHelper();
-                int m_dwCookie;
+                _IShMemAccessEvents_SinkHelper sinkHelper = new _IShMemAccessEvents_SinkHelper();
                 // Advise comes before the handler is stored and before the sink is listed, so a
                 // failed Advise leaves no unregistered sink in the list.
-                this.m_ConnectionPoint.Advise(_IShMemAccessEvents_SinkHelper, out m_dwCookie);
-                _IShMemAccessEvents_SinkHelper.m_dwCookie = m_dwCookie;
-                _IShMemAccessEvents_SinkHelper.m_OnEventDelegate = handler;
-                this.m_aEventSinkHelpers.Add(_IShMemAccessEvents_SinkHelper);
+                this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnEventDelegate = handler;
+                this.m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally
             {
@@ -109,15 +86,15 @@ namespace vnaACCLShmem
                     }
                     while (i < count)
                     {
-                        _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
+                        _IShMemAccessEvents_SinkHelper sinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
                         // Delegate equality compares target and method, so a new delegate over the
                         // same method still matches.
-                        if (_IShMemAccessEvents_SinkHelper.m_OnEventDelegate != null && _IShMemAccessEvents_SinkHelper.m_OnEventDelegate.Equals(handler))
+                        if (sinkHelper.m_OnEventDelegate != null && sinkHelper.m_OnEventDelegate.Equals(handler))
                         {
                             // The count captured before removal is still used below, so the loop
                             // breaks straight after removing.
                             this.m_aEventSinkHelpers.RemoveAt(i);
-                            this.m_ConnectionPoint.Unadvise(_IShMemAccessEvents_SinkHelper.m_dwCookie);
+                            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             // count holds the size before removal, so 1 means the list is now
                             // empty. The connection point is then released and both fields are
                             // cleared, and the next add calls Init again.
@@ -126,7 +103,6 @@ namespace vnaACCLShmem
                                 Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
-                                break;
                             }
                             break;
                         }
@@ -155,12 +131,10 @@ namespace vnaACCLShmem
                 {
                     this.Init();
                 }
-                _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = new _IShMemAccessEvents_SinkHelper();
-                int m_dwCookie;
-                this.m_ConnectionPoint.Advise(_IShMemAccessEvents_SinkHelper, out m_dwCookie);
-                _IShMemAccessEvents_SinkHelper.m_dwCookie = m_dwCookie;
-                _IShMemAccessEvents_SinkHelper.m_OnErrorDelegate = handler;
-                this.m_aEventSinkHelpers.Add(_IShMemAccessEvents_SinkHelper);
+                _IShMemAccessEvents_SinkHelper sinkHelper = new _IShMemAccessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnErrorDelegate = handler;
+                this.m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally
             {
@@ -186,17 +160,16 @@ namespace vnaACCLShmem
                     }
                     while (i < count)
                     {
-                        _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if (_IShMemAccessEvents_SinkHelper.m_OnErrorDelegate != null && _IShMemAccessEvents_SinkHelper.m_OnErrorDelegate.Equals(handler))
+                        _IShMemAccessEvents_SinkHelper sinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
+                        if (sinkHelper.m_OnErrorDelegate != null && sinkHelper.m_OnErrorDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
-                            this.m_ConnectionPoint.Unadvise(_IShMemAccessEvents_SinkHelper.m_dwCookie);
+                            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count <= 1)
                             {
                                 Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
-                                break;
                             }
                             break;
                         }
@@ -225,12 +198,10 @@ namespace vnaACCLShmem
                 {
                     this.Init();
                 }
-                _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = new _IShMemAccessEvents_SinkHelper();
-                int m_dwCookie;
-                this.m_ConnectionPoint.Advise(_IShMemAccessEvents_SinkHelper, out m_dwCookie);
-                _IShMemAccessEvents_SinkHelper.m_dwCookie = m_dwCookie;
-                _IShMemAccessEvents_SinkHelper.m_OnStateChangeDelegate = handler;
-                this.m_aEventSinkHelpers.Add(_IShMemAccessEvents_SinkHelper);
+                _IShMemAccessEvents_SinkHelper sinkHelper = new _IShMemAccessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnStateChangeDelegate = handler;
+                this.m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally
             {
@@ -256,17 +227,16 @@ namespace vnaACCLShmem
                     }
                     while (i < count)
                     {
-                        _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if (_IShMemAccessEvents_SinkHelper.m_OnStateChangeDelegate != null && _IShMemAccessEvents_SinkHelper.m_OnStateChangeDelegate.Equals(handler))
+                        _IShMemAccessEvents_SinkHelper sinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
+                        if (sinkHelper.m_OnStateChangeDelegate != null && sinkHelper.m_OnStateChangeDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
-                            this.m_ConnectionPoint.Unadvise(_IShMemAccessEvents_SinkHelper.m_dwCookie);
+                            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count <= 1)
                             {
                                 Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
-                                break;
                             }
                             break;
                         }
@@ -295,12 +265,10 @@ namespace vnaACCLShmem
                 {
                     this.Init();
                 }
-                _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = new _IShMemAccessEvents_SinkHelper();
-                int m_dwCookie;
-                this.m_ConnectionPoint.Advise(_IShMemAccessEvents_SinkHelper, out m_dwCookie);
-                _IShMemAccessEvents_SinkHelper.m_dwCookie = m_dwCookie;
-                _IShMemAccessEvents_SinkHelper.m_OnTextMessageDelegate = handler;
-                this.m_aEventSinkHelpers.Add(_IShMemAccessEvents_SinkHelper);
+                _IShMemAccessEvents_SinkHelper sinkHelper = new _IShMemAccessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnTextMessageDelegate = handler;
+                this.m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally
             {
@@ -326,17 +294,16 @@ namespace vnaACCLShmem
                     }
                     while (i < count)
                     {
-                        _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if (_IShMemAccessEvents_SinkHelper.m_OnTextMessageDelegate != null && _IShMemAccessEvents_SinkHelper.m_OnTextMessageDelegate.Equals(handler))
+                        _IShMemAccessEvents_SinkHelper sinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
+                        if (sinkHelper.m_OnTextMessageDelegate != null && sinkHelper.m_OnTextMessageDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
-                            this.m_ConnectionPoint.Unadvise(_IShMemAccessEvents_SinkHelper.m_dwCookie);
+                            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count <= 1)
                             {
                                 Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
-                                break;
                             }
                             break;
                         }
@@ -365,12 +332,10 @@ namespace vnaACCLShmem
                 {
                     this.Init();
                 }
-                _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = new _IShMemAccessEvents_SinkHelper();
-                int m_dwCookie;
-                this.m_ConnectionPoint.Advise(_IShMemAccessEvents_SinkHelper, out m_dwCookie);
-                _IShMemAccessEvents_SinkHelper.m_dwCookie = m_dwCookie;
-                _IShMemAccessEvents_SinkHelper.m_OnBinaryMessageDelegate = handler;
-                this.m_aEventSinkHelpers.Add(_IShMemAccessEvents_SinkHelper);
+                _IShMemAccessEvents_SinkHelper sinkHelper = new _IShMemAccessEvents_SinkHelper();
+                this.m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
+                sinkHelper.m_OnBinaryMessageDelegate = handler;
+                this.m_aEventSinkHelpers.Add(sinkHelper);
             }
             finally
             {
@@ -396,17 +361,16 @@ namespace vnaACCLShmem
                     }
                     while (i < count)
                     {
-                        _IShMemAccessEvents_SinkHelper _IShMemAccessEvents_SinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
-                        if (_IShMemAccessEvents_SinkHelper.m_OnBinaryMessageDelegate != null && _IShMemAccessEvents_SinkHelper.m_OnBinaryMessageDelegate.Equals(handler))
+                        _IShMemAccessEvents_SinkHelper sinkHelper = (_IShMemAccessEvents_SinkHelper)this.m_aEventSinkHelpers[i];
+                        if (sinkHelper.m_OnBinaryMessageDelegate != null && sinkHelper.m_OnBinaryMessageDelegate.Equals(handler))
                         {
                             this.m_aEventSinkHelpers.RemoveAt(i);
-                            this.m_ConnectionPoint.Unadvise(_IShMemAccessEvents_SinkHelper.m_dwCookie);
+                            this.m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
                             if (count <= 1)
                             {
                                 Marshal.ReleaseComObject(this.m_ConnectionPoint);
                                 this.m_ConnectionPoint = null;
                                 this.m_aEventSinkHelpers = null;
-                                break;
                             }
                             break;
                         }
