@@ -33,47 +33,47 @@ namespace vnaACCLShmem
         /// A callback with no delegate set for it returns silently, because every sink receives all
         /// five event kinds.
         /// </summary>
-        public void OnEvent(uint a, uint b, uint c)
+        public void OnEvent(uint eventID, uint hint1, uint hint2)
         {
             if (m_OnEventDelegate != null)
             {
-                m_OnEventDelegate(a, b, c);
+                m_OnEventDelegate(eventID, hint1, hint2);
                 return;
             }
         }
 
-        public void OnError(uint a, uint b, uint c, string d)
+        public void OnError(uint eventID, uint hint1, uint hint2, string addtl_text)
         {
             if (m_OnErrorDelegate != null)
             {
-                m_OnErrorDelegate(a, b, c, d);
+                m_OnErrorDelegate(eventID, hint1, hint2, addtl_text);
                 return;
             }
         }
 
-        public void OnStateChange(uint a)
+        public void OnStateChange(uint notificationID)
         {
             if (m_OnStateChangeDelegate != null)
             {
-                m_OnStateChangeDelegate(a);
+                m_OnStateChangeDelegate(notificationID);
                 return;
             }
         }
 
-        public void OnTextMessage(int a, string b)
+        public void OnTextMessage(int channel, string data)
         {
             if (m_OnTextMessageDelegate != null)
             {
-                m_OnTextMessageDelegate(a, b);
+                m_OnTextMessageDelegate(channel, data);
                 return;
             }
         }
 
-        public void OnBinaryMessage(int a, object b)
+        public void OnBinaryMessage(int channel, object data)
         {
             if (m_OnBinaryMessageDelegate != null)
             {
-                m_OnBinaryMessageDelegate(a, b);
+                m_OnBinaryMessageDelegate(channel, data);
                 return;
             }
         }
