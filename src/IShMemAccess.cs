@@ -67,7 +67,7 @@ namespace vnaACCLShmem
         /// The byte array is marshalled by the runtime's default rules for a COM array parameter.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(15)]
-        void SendBinary(int channel, byte[] __MIDL__IShMemAccess0000);
+        void SendBinary(int channel, byte[] data);
 
         /// <summary>
         /// The trace calls take an entry id and an optional number and/or string.

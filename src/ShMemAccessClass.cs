@@ -68,7 +68,7 @@ namespace vnaACCLShmem
         /// Same marshalling as SendBinary in IShMemAccess.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(15)]
-        public extern virtual void SendBinary(int channel, byte[] __MIDL__IShMemAccess0000);
+        public extern virtual void SendBinary(int channel, byte[] data);
 
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(16)]
         public extern virtual void TPrint(int eid);

@@ -26,6 +26,6 @@ namespace vnaACCLShmem
         /// Payload arrives as a VARIANT, so handlers get a boxed object rather than a typed array.
         /// </summary>
         [MethodImpl(MethodImplOptions.InternalCall, MethodCodeType = MethodCodeType.Runtime), DispId(5)]
-        void OnBinaryMessage(int channel, [In, MarshalAs(UnmanagedType.Struct)] object __MIDL___IShMemAccessEvents0000);
+        void OnBinaryMessage(int channel, [In, MarshalAs(UnmanagedType.Struct)] object data);
     }
 }

@@ -7,5 +7,5 @@ namespace vnaACCLShmem
     /// Handler for binary messages; the payload arrives as a VARIANT.
     /// </summary>
     [ComVisible(false)]
-    public delegate void _IShMemAccessEvents_OnBinaryMessageEventHandler(int channel, [In, MarshalAs(UnmanagedType.Struct)] object __MIDL___IShMemAccessEvents0000);
+    public delegate void _IShMemAccessEvents_OnBinaryMessageEventHandler(int channel, [In, MarshalAs(UnmanagedType.Struct)] object data);
 }
